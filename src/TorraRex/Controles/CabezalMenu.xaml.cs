@@ -1,0 +1,11 @@
+using TorraRex.Servicios;
+
+namespace TorraRex.Controles;
+
+public partial class CabezalMenu : ContentView
+{
+    public CabezalMenu()
+    {
+        InitializeComponent();
+    }
+}

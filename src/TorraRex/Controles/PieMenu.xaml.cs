@@ -1,0 +1,9 @@
+namespace TorraRex.Controles;
+
+public partial class PieMenu : ContentView
+{
+    public PieMenu()
+    {
+        InitializeComponent();
+    }
+}

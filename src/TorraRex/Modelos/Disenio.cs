@@ -1,0 +1,11 @@
+namespace TorraRex.Modelos;
+
+public class Disenio
+{
+    public int IdDis { get; set; }
+    public required string Desc { get; set; }
+    public override string ToString()
+    {
+        return Desc;
+    }
+}

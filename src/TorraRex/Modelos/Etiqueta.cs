@@ -1,0 +1,7 @@
+namespace TorraRex.Modelos
+{
+    public class Etiqueta
+    {
+        public required string TextoImp { get; set; }
+    }
+}

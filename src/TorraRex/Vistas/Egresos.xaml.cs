@@ -1,0 +1,73 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Maui.Graphics;
+
+namespace TorraRex.Vistas;
+
+public partial class Egresos : ContentPage
+{
+    public Egresos(Modelos.ColTarea reg, Modelos.ControlTareaEgreso control, bool conZonas)
+    {
+        try
+        {
+            InitializeComponent();
+
+            BindingContext = new VistasModelos.EgresosModelo(reg, control, conZonas);
+
+            WeakReferenceMessenger.Default.Register<VistasModelos.EgresosModelo.EgresosMensaje>(this, (r, m) =>
+            {
+                string[] b = m.Value.Split(",");
+
+                switch (b[0])
+                {
+                    case "U":
+                        Loaded += (s, e) => IngUbicacion.Focus();
+                        break;
+
+                    case "A":
+                        Loaded += (s, e) => IngArticulo.Focus();
+                        break;
+
+                    case "C":
+                        Loaded += (s, e) => IngLectura.Focus();
+                        break;
+                    case "SelecReg":
+                        IngArticulo.Text = "";
+                        Loaded += (s, e) => IngArticulo.Focus();
+                        break;
+
+                    case "LiberarT":
+                        Navigation.PopAsync();
+                        break;
+
+                    case "CerrarT":
+                        Preferences.Set("ActSalirTAREAS", "S");
+                        Navigation.PopAsync();
+                        break;
+                }
+            });
+
+            Loaded += Iniciar;
+        }
+        catch (Exception ex)
+        {
+            Utilidades.Pta.Mensaje("Error al Iniciar " + ex);
+        }
+    }
+
+    private void Iniciar(object sender, EventArgs e)
+    {
+        if (IngUbicacion.BackgroundColor == Colors.Orange)
+        {
+            IngUbicacion.Focus();
+        }
+        else
+        {
+            IngArticulo.Focus();
+        }
+    }
+
+    public void Dispose()
+    {
+        WeakReferenceMessenger.Default.Unregister<VistasModelos.EgresosModelo.EgresosMensaje>(this);
+    }
+}
