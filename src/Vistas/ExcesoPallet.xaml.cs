@@ -1,5 +1,4 @@
 using TorraRex.Modelos;
-using TorraRex.Repositorio;
 
 namespace TorraRex.Vistas;
 

@@ -1,4 +1,3 @@
-using static TorraRex.Servicios.Utils;
 using SQLite;
 using static TorraRex.Servicios.BaseDato;
 using System.IO.Compression;

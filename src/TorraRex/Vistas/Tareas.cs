@@ -1,6 +1,4 @@
 using CommunityToolkit.Maui.Behaviors;
-using CommunityToolkit.Maui.Converters;
-using Microsoft.Maui.Converters;
 using TorraRex.Modelos;
 using TorraRex.Utilidades;
 using TorraRex.VistasModelos;

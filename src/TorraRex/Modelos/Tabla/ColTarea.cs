@@ -1,7 +1,6 @@
 using TorraRex.Modelos;
 using static TorraRex.Servicios.BaseDato;
 using SQLite;
-using static TorraRex.Servicios.Utils;
 
 namespace TorraRex.Modelos;
 
