@@ -1,5 +1,7 @@
+using System.Reflection;
 using Maui.Host;
 using Microsoft.AspNetCore.Builder;
+using TorraRex.Servicios;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -17,6 +19,12 @@ public sealed class Entorno : IDisposable
     public Entorno()
     {
         Environment.SetEnvironmentVariable("MAUI_APPDATA", carpeta);
+        // Un proceso de la app por dispositivo: la conexión local y la sesión (estáticas) empiezan vacías.
+        var cnx = typeof(BaseDato).GetField("cnx", BindingFlags.NonPublic | BindingFlags.Static);
+        (cnx.GetValue(null) as IDisposable)?.Dispose();
+        cnx.SetValue(null, null);
+        foreach (var f in typeof(Psi).GetFields(BindingFlags.Public | BindingFlags.Static))
+            f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
         servidor = WmsServer.Servidor.Crear(new[] { "--urls", "http://127.0.0.1:0" });
         servidor.StartAsync().GetAwaiter().GetResult();
         Url = servidor.Urls.First();
