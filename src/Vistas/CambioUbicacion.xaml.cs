@@ -7,6 +7,7 @@ public partial class CambioUbicacion : ContentPage
     public CambioUbicacion()
     {
         InitializeComponent();
+        BindingContext = new CambioUbicacionModelo();
 
         Opciones.BackgroundColor = (Color)Application.Current.Resources["BarraFondoColor"];
     }

@@ -166,7 +166,7 @@ public partial class IngresosDet : ContentPage
             vFiltro = " And (Cantidad - Lectura) > 0 ";
         }
         HabilitarControles(true);
-        IEnumerable<ColTareaDet> lStDatos = await ApiRest.ConsColTareaDet("IdDocUnif = " + regIngreso.IdDocUnif + vFiltro);
+        IEnumerable<ColTareaDet> lStDatos = await ApiRest.ConsColTareaDet("IdDocUnif = " + regIngreso.IdDocUnif + vFiltro, false, "");
         HabilitarControles(false);
         if (lStDatos != null && lStDatos.Any())
         {

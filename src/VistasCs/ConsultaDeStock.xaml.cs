@@ -5,6 +5,27 @@ namespace TorraRex.Vistas;
 
 public partial class ConsultaDeStock : ContentPage
 {
+    private void Seteo_ValoresCargar() => ((TorraRex.VistasModelos.ConsultaDeStockModelo)BindingContext).Seteo_ValoresCargar();
+
+    //Ningun proceso en segundo plano envia mensajes a esta pagina: no hay nada que chequear.
+    private static class MensajeAccount { public static void ChequeaMsg() { } }
+
+    //Stock por talle de la parte elegida
+    private sealed class PlantillaListaTalles
+    {
+        internal object LoadDataTemplate()
+        {
+            var grid = new Grid { Padding = new Thickness(20), ColumnDefinitions = { new ColumnDefinition(new GridLength(80, GridUnitType.Star)), new ColumnDefinition(new GridLength(20, GridUnitType.Star)) } };
+            var lblDesT = new Label { FontAttributes = FontAttributes.Bold };
+            lblDesT.SetBinding(Label.TextProperty, new Binding("DesT"));
+            grid.Add(lblDesT, 0, 0);
+            var lblStk = new Label { HorizontalTextAlignment = TextAlignment.End, FontAttributes = FontAttributes.Bold };
+            lblStk.SetBinding(Label.TextProperty, new Binding("Stk"));
+            grid.Add(lblStk, 1, 0);
+            return new ViewCell { View = grid };
+        }
+    }
+
     private static DataTemplate CrearPlantillaStock()
     {
         return new DataTemplate(() =>

@@ -43,6 +43,7 @@ namespace Maui.Host
             this.input = input;
             appAssemblies.Add(createApp.Method.DeclaringType?.Assembly.GetName().Name ?? "");
             WeakReferenceMessenger.Default.Reset();
+            Microsoft.Maui.Handlers.EntryHandler.Mapper.Actions.Clear(); // a new host is a new process: the app appends its mapping again
             VisualElement.FocusedElement = null;
             typeof(Task).GetField("s_asyncDebuggingEnabled", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, true);
             thread = new Thread(Loop) { IsBackground = true, Name = "MAUI main thread" };

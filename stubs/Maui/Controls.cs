@@ -415,7 +415,12 @@ namespace Microsoft.Maui.Controls
             base.OnValueChanged(key, oldValue, newValue);
             if (key != nameof(SelectedItem)) return;
             SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(oldValue == null ? [] : [oldValue], newValue == null ? [] : [newValue]));
-            if (SelectionChangedCommand?.CanExecute(SelectionChangedCommandParameter) == true) SelectionChangedCommand.Execute(SelectionChangedCommandParameter);
+        }
+        // as in MAUI, the command runs once a TwoWay SelectedItem binding has updated its source
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(SelectedItem) && SelectionChangedCommand?.CanExecute(SelectionChangedCommandParameter) == true) SelectionChangedCommand.Execute(SelectionChangedCommandParameter);
         }
     }
 

@@ -5,9 +5,11 @@ namespace TorraRex.Vistas;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class NroSerieIngreso : ContentPage
 {
+    public NroSerieIngreso() : this("") { }
     public NroSerieIngreso(string parametros)
     {
         InitializeComponent();
+        Loaded += async (s, e) => await Utilidades.Sistema.ValidarLicencia("RenvenixWms");
         var vm = new NroSerieIngresoModelo(parametros);
         BindingContext = vm;
 

@@ -19,5 +19,10 @@ public class CambiarUbic
     public string Lote { get; set; }
     public string UbicD { get; set; }
     public string UbicA { get; set; }
+    //Nombres que muestra la lista de CambioUbicacion.xaml (no se envian al servidor)
+    [Newtonsoft.Json.JsonIgnore] public string UbicDe => UbicD;
+    [Newtonsoft.Json.JsonIgnore] public string Articulo => Tipo == "L" ? "" : Artic;
+    [Newtonsoft.Json.JsonIgnore] public string LpnE => Tipo == "L" ? Artic : "";
+    [Newtonsoft.Json.JsonIgnore] public string Lectura => Cant;
     
 }

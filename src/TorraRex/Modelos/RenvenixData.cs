@@ -12,6 +12,7 @@ public class RenvenixLecDet
     public string Articulo { get; set; }
     public string NroSerie { get; set; }
     public string LectCab { get; set; }
+    public int Cantidad { get; set; } = 1;
 }
 
 public class RenvenixLecTotal

@@ -36,12 +36,12 @@ public partial class Egresos : ContentPage
                         break;
 
                     case "LiberarT":
-                        Navigation.PopAsync();
+                        if (Navigation.NavigationStack.LastOrDefault() == this) Navigation.PopAsync();
                         break;
 
                     case "CerrarT":
                         Preferences.Set("ActSalirTAREAS", "S");
-                        Navigation.PopAsync();
+                        if (Navigation.NavigationStack.LastOrDefault() == this) Navigation.PopAsync();
                         break;
                 }
             });

@@ -22,7 +22,7 @@ public partial class ListadeDatos : ContentPage
         WeakReferenceMessenger.Default.Register<ListadeDatosModelo.ListadeDatosMensaje>(this, async (r, m) =>
         {
             var Recibido = m.Value.Split(",");
-            if (Recibido[0] == "Salir")
+            if (Recibido[0] == "Salir" && Navigation.NavigationStack.LastOrDefault() == this)
             {
                 await Navigation.PopAsync();
             }

@@ -22,7 +22,7 @@ public partial class Transferencias : ContentPage
         WeakReferenceMessenger.Default.Register<TransferenciasModelo.TransferenciasMensaje>(this, async (r, m) =>
         {
             if (m.Value == "Atras") await Navigation.PopAsync();
-            if (m.Value == "CerrarTarea") await Shell.Current.GoToAsync("/TareasSistema");
+            if (m.Value == "CerrarTarea") await Navigation.PopAsync();
             if (m.Value == "Salir") await Shell.Current.GoToAsync("/Login");
             if (m.Value == "IngLote_Focus")
             {

@@ -271,7 +271,7 @@ namespace TorraRex.VistasModelos
                 //verificar si existe una impresora selecionada
                 if (ListaBTSelectItem != null)
                 {
-                    if (IdArticulo == null || IdArticulo == "" || Cantidad == null || Cantidad == "" || int.Parse(Cantidad) <= 0)
+                    if (IdArticulo == null || IdArticulo == "" || !int.TryParse(Cantidad, out int cant) || cant <= 0 || cant > 9999)
                     {
                         await Pta.MensajeAsync("Debe Ingresar Articulo y Cantidad");
                         return;
@@ -279,7 +279,7 @@ namespace TorraRex.VistasModelos
 
                     EnProceso = true;
 
-                    string resp = await ApiRest.CargarEtiqueta(int.Parse(ListaDisSelectItem.Split("-")[0]), IdArticulo, int.Parse(Cantidad), 6);
+                    string resp = await ApiRest.CargarEtiqueta(int.Parse(ListaDisSelectItem.Split("-")[0]), IdArticulo, cant, 6);
 
                     EnProceso = false;
 

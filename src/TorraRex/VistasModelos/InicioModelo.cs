@@ -19,7 +19,7 @@ namespace TorraRex.VistasModelos
         bool vert;
         public bool VerTarea { get => vert; set => SetProperty(ref vert, value); }
 
-        string tarid;
+        string tarid = "";
         public string Tarea { get => tarid; set => SetProperty(ref tarid, value); }
 
         string nomusu;
@@ -93,7 +93,7 @@ namespace TorraRex.VistasModelos
                         EnProceso = false;
 
                         if (egreso != null)
-                           await Shell.Current.Navigation.PushAsync(new Egresos(coltarea.FirstOrDefault(), egreso.FirstOrDefault()));
+                           await Shell.Current.Navigation.PushAsync(new Egresos(coltarea.FirstOrDefault(), egreso.FirstOrDefault(), false));
                     }
                 }
                 else if (tipodoc == "UCO" || tipodoc == "UTR")

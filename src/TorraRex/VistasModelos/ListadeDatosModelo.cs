@@ -247,7 +247,7 @@ namespace TorraRex.VistasModelos
                 }
                 else
                 {
-                    Shell.Current.Navigation.RemovePage(Shell.Current);
+                    WeakReferenceMessenger.Default.Send(new ListadeDatosMensaje("Salir"));
                 }
             }
             else if (TipoListado == "A")
@@ -308,7 +308,7 @@ namespace TorraRex.VistasModelos
                 }
                 else
                 {
-                    Shell.Current.Navigation.RemovePage(Shell.Current);
+                    WeakReferenceMessenger.Default.Send(new ListadeDatosMensaje("Salir"));
                 }
             }
             else

@@ -730,7 +730,7 @@ namespace TorraRex.Servicios
             return null;
         }
 
-        public static async Task<IEnumerable<ControlTareaEgreso>> ControlTareaEgreso(string param, bool conZona, string ubicZona)
+        public static async Task<IEnumerable<ControlTareaEgreso>> ControlTareaEgreso(string param, bool conZona = false, string ubicZona = "")
         {
             try
             {
@@ -1071,7 +1071,7 @@ namespace TorraRex.Servicios
             return null;
         }
 
-        public static async Task<IEnumerable<ColTarea>> ConsColTarea(int IdDocUnif, string Filtro, bool VerMens, string Tipo, bool ConZona, bool Unificado)
+        public static async Task<IEnumerable<ColTarea>> ConsColTarea(int IdDocUnif, string Filtro, bool VerMens, string Tipo = "", bool ConZona = false, bool Unificado = false)
         {
             try
             {

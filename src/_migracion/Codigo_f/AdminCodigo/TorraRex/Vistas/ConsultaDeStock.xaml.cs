@@ -30,6 +30,7 @@ public partial class ConsultaDeStock : ContentPage
 	public ConsultaDeStock()
 	{
 		InitializeComponent();
+		BindingContext = new ConsultaDeStockModelo();
 
 		//Carga los valores del seteo que se encuentran almacenados en el Preferens del dispositivo.
 		Seteo_ValoresCargar();
@@ -229,7 +230,7 @@ public partial class ConsultaDeStock : ContentPage
 		});
 		ListVStock = new ListView
 		{
-			ItemTemplate = new DataTemplate(new PlantillaListaStock().LoadDataTemplate)
+			ItemTemplate = CrearPlantillaStock()
 		};
 		ListVStock.SetBinding(ListView.ItemsSourceProperty, new Binding("ListaStockSource", BindingMode.TwoWay));
 		TabArticulo.Children.Add(ListVStock);
