@@ -285,8 +285,7 @@ namespace Maui.Host
                 var found = list.Where(test).OrderBy(e => Shown(e) ? 0 : 1).FirstOrDefault();
                 if (found != null) return found;
             }
-            // a page built in code has no x:Name: its field of that name
-            return hash > 0 ? null : CurrentPage?.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.GetValue(CurrentPage) as Element;
+            return null;
         }
 
         T Need<T>(string name) where T : class

@@ -32,7 +32,7 @@ public class LoginTests
             h = e.Iniciar();
             e.Ingresar("oper", "1111");
             Assert.Contains("Label: Oscar Operario", h.Do("show"));
-            Assert.Equal(new[] { "Inicio", "Ingresos", "Egresos", "Consulta de Stock", "Consulta Ubicacion", "Impresion de Etiquetas", "Salir" }, Menu(h));
+            Assert.Equal(new[] { "Inicio", "Ingresos", "Egresos", "Consulta de Stock", "Consulta Ubicacion", "Impresion de Etiquetas", "Transferencias", "Salir" }, Menu(h));
 
             h.Do("menu Salir");
             Assert.True(h.Quitted);

@@ -32,7 +32,7 @@ namespace TorraRex
                     MenuVerificacion.IsVisible = Psi.UsaVerif;
                     MenuConsultaUbicacion.IsVisible = true;
                     MenuCambioUbicacion.IsVisible = true;
-                    MenuTransferencias.IsVisible = Psi.Permisos.Contains("634");
+                    MenuTransferencias.IsVisible = true;
                 }
                 else
                 {
