@@ -38,6 +38,8 @@ namespace Maui.Host
         {
             Current?.Dispose();
             Current = this;
+            // The handhelds run with the Spanish (Argentina) locale: dates are read day first.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("es-AR");
             this.createApp = createApp;
             this.echo = echo;
             this.input = input;
