@@ -109,7 +109,7 @@ public class AlmacenajeTests
             AbrirTarea(h, "Conteos", "UCO 501");
             Leer(h, "IngUbicacion", "a-01-01");
             Leer(h, "IngArticulo", "art001");
-            Assert.Contains("ALERT: Vencimiento no Valido", Leer(h, "IngVencim", "31-02-27"));
+            Assert.Contains("ALERT: Fecha Invalida", Leer(h, "IngVencim", "31-02-27"));
             Leer(h, "IngVencim", "31-12-27");
             Leer(h, "IngLote", "l9");
             Assert.Contains("Label RegLectura: 1", h.Do("show"));

@@ -153,12 +153,8 @@ namespace TorraRex.VistasModelos
         private async Task LeerVencimiento()
         {
             if (artLeido == null) return;
-            if (!DateTime.TryParseExact(Vencimiento, new[] { "dd-MM-yy", "dd-MM-yyyy", "ddMMyy", "dd/MM/yy", "dd/MM/yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime f))
-            {
-                await Pta.MensajeAsync("Vencimiento No Valido");
-                Vencimiento = "";
-            }
-            else Vencimiento = f.ToString("dd-MM-yyyy");
+            if (!await Sistema.ValidarFecha(Vencimiento?.Trim())) Vencimiento = "";
+            else Vencimiento = DateTime.Parse(Vencimiento.Trim().Replace("-", "/")).ToString("dd-MM-yyyy");
         }
 
         //Con vencimiento y lote, el disponible es el de ese vencimiento y lote en la ubicacion origen.

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using System.Globalization;
 using System.Windows.Input;
 using TorraRex.Modelos;
 using TorraRex.Servicios;
@@ -122,15 +121,13 @@ namespace TorraRex.VistasModelos
         private async Task LeerVencimiento()
         {
             venc = null;
-            if (DateTime.TryParseExact(Vencimiento?.Trim(), new[] { "dd-MM-yy", "dd-MM-yyyy", "dd/MM/yy", "dd/MM/yyyy", "ddMMyy", "ddMMyyyy" },
-                CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime f)) venc = f;
-            if (venc == null)
+            if (!await Sistema.ValidarFecha(Vencimiento?.Trim()))
             {
-                await Pta.MensajeAsync("Vencimiento no Valido");
                 Vencimiento = "";
                 Foco("F");
                 return;
             }
+            venc = DateTime.Parse(Vencimiento.Trim().Replace("-", "/"));
             if (UsaLote) Foco("L");
             else await Grabar();
         }
