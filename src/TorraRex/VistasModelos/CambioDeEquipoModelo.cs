@@ -47,21 +47,10 @@ public class CambioDeEquipoModelo : MvvmHelpers.BaseViewModel
             await Pta.MensajeAsync("Seleccione un Equipo");
             return;
         }
-        int idTienda = Deposito.ConsDeposito("IdDeposito = " + equ.IdDeposito)?.FirstOrDefault()?.IdTienda ?? 0;
-        bool b;
         EnProceso = true;
-        try { b = await Sistema.CargarParametros(Preferences.Get("UrlApiRest", ""), Psi.IdEmpresa, idTienda, equ.IdEquipo); }
-        catch { b = false; }
+        bool b = await ConfiguracionModelo.GuardarEquipo(Psi.IdEmpresa, equ);
         EnProceso = false;
-        if (!b)
-        {
-            await Pta.MensajeAsync("No se pudieron Cargar los Parametros");
-            return;
-        }
-        Preferences.Set("IdEquipo", equ.IdEquipo);
-        Preferences.Set("IdDeposito", equ.IdDeposito);
-        Preferences.Set("IdTienda", idTienda);
-        Preferences.Set("UsaUbicWMS", DepEmpresa.ConsDepEmp("IdDeposito = " + equ.IdDeposito + " And IdEmpresa = " + Psi.IdEmpresa)?.FirstOrDefault()?.UbicWms ?? 0);
+        if (!b) return;
         var permisos = Psi.Permisos;
         Psi.LeerParametros();
         Psi.Permisos = permisos;

@@ -130,29 +130,33 @@ public class ConfiguracionModelo : MvvmHelpers.BaseViewModel
             await Pta.MensajeAsync(ListaEmpSelectItem == null ? "Seleccione una Empresa" : "Seleccione un Equipo");
             return;
         }
-        int idEmp = ListaEmpSelectItem.IdEmpresa;
-        var equ = ListaEquipoSelectItem;
-        int idTienda = Deposito.ConsDeposito("IdDeposito = " + equ.IdDeposito)?.FirstOrDefault()?.IdTienda ?? 0;
-        int ubic = DepEmpresa.ConsDepEmp("IdDeposito = " + equ.IdDeposito + " And IdEmpresa = " + idEmp)?.FirstOrDefault()?.UbicWms ?? 0;
-
-        bool b;
         EnProceso = true;
-        try { b = await Sistema.CargarParametros(Preferences.Get("UrlApiRest", ""), idEmp, idTienda, equ.IdEquipo); }
-        catch { b = false; }
+        bool b = await GuardarEquipo(ListaEmpSelectItem.IdEmpresa, ListaEquipoSelectItem);
         EnProceso = false;
-        if (!b)
-        {
-            await Pta.MensajeAsync("No se pudieron Cargar los Parametros");
-            return;
-        }
-        Preferences.Set("IdEmpresa", idEmp);
-        Preferences.Set("IdEquipo", equ.IdEquipo);
-        Preferences.Set("IdDeposito", equ.IdDeposito);
-        Preferences.Set("IdTienda", idTienda);
-        Preferences.Set("UsaUbicWMS", ubic);
+        if (!b) return;
+        Preferences.Set("IdEmpresa", ListaEmpSelectItem.IdEmpresa);
         Preferences.Set("IngTarjeta", EncIngTarjeta);
         Psi.LeerParametros();
         Application.Current.MainPage = new Login();
+    }
+
+    // Carga los parametros del equipo y lo guarda (con su deposito, tienda y ubicaciones WMS) como el de este dispositivo
+    internal static async Task<bool> GuardarEquipo(int idEmp, Equipo equ)
+    {
+        int idTienda = Deposito.ConsDeposito("IdDeposito = " + equ.IdDeposito)?.FirstOrDefault()?.IdTienda ?? 0;
+        bool b;
+        try { b = await Sistema.CargarParametros(Preferences.Get("UrlApiRest", ""), idEmp, idTienda, equ.IdEquipo); }
+        catch { b = false; }
+        if (!b)
+        {
+            await Pta.MensajeAsync("No se pudieron Cargar los Parametros");
+            return false;
+        }
+        Preferences.Set("IdEquipo", equ.IdEquipo);
+        Preferences.Set("IdDeposito", equ.IdDeposito);
+        Preferences.Set("IdTienda", idTienda);
+        Preferences.Set("UsaUbicWMS", DepEmpresa.ConsDepEmp("IdDeposito = " + equ.IdDeposito + " And IdEmpresa = " + idEmp)?.FirstOrDefault()?.UbicWms ?? 0);
+        return true;
     }
 
     void Salir()
