@@ -141,8 +141,8 @@ public class BindableObject : INotifyPropertyChanged
             old = property != null ? property.DefaultValue : ClrProperty(GetType(), key)?.GetValue(this);
         if (Equals(old, value)) return false;
         values[key] = value;
-        OnValueChanged(key, old, value);
         OnPropertyChanged(key);
+        OnValueChanged(key, old, value);
         property?.Changed?.Invoke(this, old, value);
         return true;
     }

@@ -37,6 +37,7 @@ public class UbicacionTests
         {
             h.Do("tap ToolbarItem");
             h.Do("toggle swDigitarCant");
+            Assert.Equal("", h.Find<Entry>("IngLectura").Text);
             Leer(h, "IngUbicDe", "a-01-01");
             Leer(h, "IngUbicA", "b-01-01");
             Leer(h, "IngArticuloLPN", "art001");
@@ -90,11 +91,13 @@ public class UbicacionTests
             Leer(h, "IngArticuloLPN", "ART002");
             Leer(h, "IngLectura", "41");
             Assert.StartsWith("Cantidad Supera el Disponible (40)", h.Alerts.Last());
+            Leer(h, "IngLectura", "40");
+            Assert.Contains("[0] A-01-02 | B-01-01 | ART002 | Lpn | Lectura | 40", h.Do("show"));
 
             h.Do("tap cmdPorLPN");
             Leer(h, "IngArticuloLPN", "LPN99");
             Assert.Contains("LPN99", h.Alerts.Last());
-            Assert.Contains("CollectionView: 0 items", h.Do("show"));
+            Assert.Contains("CollectionView: 1 items", h.Do("show"));
             Assert.Contains("No existe o No hay Stock", Consultar(h, "XX-00") + h.Alerts.Last());
         }
     }

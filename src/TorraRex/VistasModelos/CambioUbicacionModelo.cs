@@ -199,7 +199,12 @@ namespace TorraRex.VistasModelos
                 else if (int.Parse(fila.Cant) <= cant) ListaGrabar.Remove(fila);
                 else Reemplazar(fila, int.Parse(fila.Cant) - cant);
             }
-            else if (leidos + cant > dispo) await Pta.MensajeAsync("Cantidad Supera el Disponible (" + (dispo - leidos) + ") de " + artLeido + " en " + udeOk);
+            else if (leidos + cant > dispo)
+            {
+                await Pta.MensajeAsync("Cantidad Supera el Disponible (" + (dispo - leidos) + ") de " + artLeido + " en " + udeOk);
+                if (UsaLect) Lectura = "";
+                return;
+            }
             else if (fila == null) ListaGrabar.Add(new CambiarUbic { Tipo = "A", Artic = artLeido, Cant = cant.ToString(), Venc = v, Lote = lo, UbicD = udeOk, UbicA = uaOk });
             else Reemplazar(fila, int.Parse(fila.Cant) + cant);
             Limpiar();
