@@ -58,6 +58,18 @@ public class EgresosTests
             Assert.Contains("Seleccione una Tarea", s);
             Assert.DoesNotContain("ENT 201", s);
             Assert.Contains("ENT 202", s);
+
+            // Por zona: la zona A de ENT 202 terminada no cierra la tarea, que aun tiene C-01-01 ART006
+            h.Answers.Enqueue("a");
+            h.Do("tap Barra");
+            h.Do("select Coleccion 0");
+            Leer(h, "A-02-01", "ART003");
+            Leer(h, "", "ART003");
+            Assert.Equal(new[] { "Zona Completada, quedan articulos pendientes en la Tarea", "Libera la Tarea ?" }, h.Alerts.TakeLast(2));
+            h.Do("back");
+            h.Do("tap Barra");
+            h.Do("select Coleccion 0");
+            Assert.Equal(("C-01-01", "ART006"), (Texto(h, "IngUbicacion"), Texto(h, "RegIdArt")));
         }
     }
 

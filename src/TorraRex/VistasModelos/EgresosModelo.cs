@@ -217,7 +217,21 @@ public class EgresosModelo : MvvmHelpers.BaseViewModel
             if (Pos >= Lineas.Count) Pos = 0;
         }
         MostrarLinea();
-        if (!Lineas.Any()) await Cerrar("Tarea Completada, Cierra la Tarea ?");
+        if (Lineas.Any()) return;
+        if (ConZonas)
+        {
+            EnProceso = true;
+            var resto = await ApiRest.ConsColTareaDet("IdDocUnif = " + Tarea.IdDocUnif + " And (Cantidad - Lectura) > 0", false, "");
+            EnProceso = false;
+            if (resto == null) return;
+            if (resto.Any())
+            {
+                await Pta.MensajeAsync("Zona Completada, quedan articulos pendientes en la Tarea");
+                await Liberar();
+                return;
+            }
+        }
+        await Cerrar("Tarea Completada, Cierra la Tarea ?");
     }
 
     private async Task VerPendientes()
