@@ -85,6 +85,8 @@ public class StockTests
         var (e, h) = En();
         using (e)
         {
+            Consultar(h, "700300");
+            Assert.Single(h.Alerts, "El Articulo 700300 no tiene stock en los depositos consultados");
             Consultar(h, "ART001");
             var s = Consultar(h, "XYZ99");
             Assert.Contains("XYZ99", h.Alerts.Last());

@@ -104,7 +104,7 @@ namespace TorraRex.VistasModelos
             ArtPrec = a.Pre;
             ListaStockSource = new ObservableCollection<Articulo>(r);
 
-            if (conPartes)
+            if (conPartes && r.Any(x => x.Stk != 0))
             {
                 EnProceso = true;
                 var t = await ApiRest.ConsArtStk(Psi.IdEmpresa, 0, Psi.IdTienda, a.IdArt, campos, "S", local);
