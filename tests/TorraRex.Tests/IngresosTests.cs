@@ -76,6 +76,7 @@ public class IngresosTests
 
             Leer(h, "ART003");
             Assert.Contains("El Articulo ART003 no pertenece a la Tarea", h.Alerts);
+            Assert.Equal("", Texto(h, "RegIdArt") ?? "");
             int n = h.Alerts.Count;
             Leer(h, "NOEXISTE");
             Assert.Equal(n + 1, h.Alerts.Count);

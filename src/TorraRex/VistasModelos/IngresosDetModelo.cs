@@ -161,9 +161,7 @@ namespace TorraRex.VistasModelos
                 Enviar("A");
                 return;
             }
-            LblArticulo = art.Art;
-            LblDescArt = art.Des;
-            LblLectura = "";
+            LblArticulo = LblDescArt = LblLectura = "";
             ConVenc = Psi.UsaVencLote > 0 && art.Vencim;
             UsaVenc = ConVenc;
             UsaLote = ConVenc && Psi.UsaVencLote == 2;
