@@ -224,8 +224,8 @@ static class Tareas
         long pend = filas.Sum(f => (long)f["Diferencia"]), lect = filas.Sum(f => (long)f["Lectura"]), n = l.N;
         if (n > pend) throw new Fallo($"La cantidad supera lo pendiente ({pend})");
         if (-n > lect) throw new Fallo("La lectura no puede quedar negativa");
-        long hay = db.N("select coalesce(sum(Cantidad), 0) from Existencia where IdDeposito = @0 and IdUbicacion = @1 and IdArticulo = @2", l.Dep, l.Ubic, l.Art);
-        if (n > 0 && l.Ubic != "" && hay < n) throw new Fallo($"La Ubicacion {l.Ubic} tiene {hay} del Articulo {l.Art}");
+        if (n > 0 && l.Ubic != "" && db.N("select coalesce(sum(Cantidad), 0) from Existencia where IdDeposito = @0 and IdUbicacion = @1 and IdArticulo = @2", l.Dep, l.Ubic, l.Art) is var hay && hay < n)
+            throw new Fallo($"La Ubicacion {l.Ubic} tiene {hay} del Articulo {l.Art}");
         if (l.Lpn != "" && (long)db.Lpn(l.Lpn)["Estado"] != 1) throw new Fallo($"LPN {l.Lpn} no esta abierta");
         foreach (var f in n > 0 ? filas : Enumerable.Reverse(filas))
         {
