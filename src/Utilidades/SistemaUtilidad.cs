@@ -70,10 +70,11 @@ namespace TorraRex.Utilidades
             bool b = false;
             if (UrlApiRest != null)
             {
-                b = await BaseDato.EliminarTodosReg<Parametro>();
+                var r = await ApiRest.RecibirParametro(IdEmp, IdTienda, IdEquipo);
+                if (r != null) b = await BaseDato.EliminarTodosReg<Parametro>();
                 if (b)
                 {
-                    b = await BaseDato.AgregarReg<Parametro>((await ApiRest.RecibirParametro(IdEmp, IdTienda, IdEquipo)).ToList());
+                    b = await BaseDato.AgregarReg<Parametro>(r.ToList());
                 }
             }
             return b;
@@ -87,23 +88,23 @@ namespace TorraRex.Utilidades
                 if (sconsFec.Length == 3)
                 {
                     if ((sconsFec[0] == null || sconsFec[0] == "") ||
-                         ((sconsFec[0] != null && sconsFec[0] != "") && (Int16.Parse(sconsFec[0]) < 00 || Int16.Parse(sconsFec[0]) > 31)))
+                         ((sconsFec[0] != null && sconsFec[0] != "") && (Fto.CTShort(sconsFec[0]) < 00 || Fto.CTShort(sconsFec[0]) > 31)))
                     {
                         await Pta.MensajeAsync("Dia Invalido");
                         return false;
                     }
                     if ((sconsFec[1] == null || sconsFec[1] == "") ||
-                         ((sconsFec[1] != null && sconsFec[1] != "") && (Int16.Parse(sconsFec[1]) < 00 || Int16.Parse(sconsFec[1]) > 12)))
+                         ((sconsFec[1] != null && sconsFec[1] != "") && (Fto.CTShort(sconsFec[1]) < 00 || Fto.CTShort(sconsFec[1]) > 12)))
                     {
                         await Pta.MensajeAsync("Mes Invalido");
                         return false;
                     }
-                    if ((sconsFec[2] != null && sconsFec[2] != "") && (Int16.Parse(sconsFec[2]) < 90))
+                    if ((sconsFec[2] != null && sconsFec[2] != "") && (Fto.CTShort(sconsFec[2]) < 100))
                     {
-                        sconsFec[2] = (Int16.Parse(sconsFec[2]) + 2000).ToString();
+                        sconsFec[2] = (Fto.CTShort(sconsFec[2]) + (Fto.CTShort(sconsFec[2]) < 90 ? 2000 : 1900)).ToString();
                     }
                     if ((sconsFec[2] == null || sconsFec[2] == "") ||
-                         ((sconsFec[2] != null && sconsFec[2] != "") && (Int16.Parse(sconsFec[2]) < 1950 || Int16.Parse(sconsFec[2]) > 2100)))
+                         ((sconsFec[2] != null && sconsFec[2] != "") && (Fto.CTShort(sconsFec[2]) < 1950 || Fto.CTShort(sconsFec[2]) > 2100)))
                     {
                         await Pta.MensajeAsync("Año Invalido");
                         return false;

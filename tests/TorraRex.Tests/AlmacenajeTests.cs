@@ -110,6 +110,7 @@ public class AlmacenajeTests
             Leer(h, "IngUbicacion", "a-01-01");
             Leer(h, "IngArticulo", "art001");
             Assert.Contains("ALERT: Fecha Invalida", Leer(h, "IngVencim", "31-02-27"));
+            Assert.Contains("ALERT: Fecha Invalida", Leer(h, "IngVencim", "ab-12-27"));
             Leer(h, "IngVencim", "31-12-27");
             Leer(h, "IngLote", "l9");
             Assert.Contains("Label RegLectura: 1", h.Do("show"));

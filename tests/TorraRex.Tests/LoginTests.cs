@@ -73,6 +73,10 @@ public class LoginTests
             e.Ingresar("admin", "9999");
             Assert.Equal("Usuario o Clave incorrecta", h.Alerts.Last());
             Assert.StartsWith("== Login ==", h.Do("show"));
+
+            // La clave llega entera al servidor: "1234#" no es "1234"
+            e.Ingresar("admin", "1234#");
+            Assert.StartsWith("== Login ==", h.Do("show"));
         }
     }
 

@@ -40,8 +40,8 @@ public class ImpresionBluetooth
                     status = await Permissions.RequestAsync<Permissions.Bluetooth>();
                 }
             }
-            dispositivoBluetooth = new BluetoothClient();
-            List<BluetoothDeviceInfo>? dispositivosEmparejados = dispositivoBluetooth?.PairedDevices.ToList();
+            using BluetoothClient? propio = dispositivoBluetooth == null ? new BluetoothClient() : null;
+            List<BluetoothDeviceInfo>? dispositivosEmparejados = (dispositivoBluetooth ?? propio)?.PairedDevices.ToList();
             if (dispositivosEmparejados?.Count == 0)
             {
                 await Pta.MensajeAsync("No hay dispositivos Bluetooth emparejados");

@@ -98,7 +98,7 @@ public class Psi
 
     public static void LeerParametros()
     {
-        List<Parametro> lista = Parametro.ConsParam("", "");
+        List<Parametro> lista = Parametro.ConsParam("", "") ?? new List<Parametro>();
         foreach (Parametro Pa in lista)
         {
             switch (Pa.IdParametro)

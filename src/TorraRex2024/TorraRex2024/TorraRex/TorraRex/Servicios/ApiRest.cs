@@ -17,7 +17,10 @@ namespace TorraRex.Servicios
 
         private static void IniciarCliente()
         {
-            cliente = new HttpClient { BaseAddress = new Uri(Preferences.Get("UrlApiRest", "")) };
+            var url = new Uri(Preferences.Get("UrlApiRest", ""));
+            if (cliente?.BaseAddress == url) return;
+            cliente?.Dispose();
+            cliente = new HttpClient { BaseAddress = url };
         }
 
         public static async Task<IEnumerable<Parametro>> RecibirParametro(int IdEmp, int IdTienda, int IdEquipo)
@@ -513,6 +516,7 @@ namespace TorraRex.Servicios
                 {
                     IniciarCliente();
 
+                    IdArt = CambiarString(IdArt);
                     var result = await cliente.GetStringAsync($"Api/Articulo/ConsArtImagen?IdEmp={IdEmp}&IdTie={IdTienda}&IdArt={IdArt}");
                     IEnumerable<Imagen> Imagen = JsonConvert.DeserializeObject<IEnumerable<Imagen>>(result);
 
@@ -539,6 +543,7 @@ namespace TorraRex.Servicios
                 {
                     IniciarCliente();
 
+                    IdArt = CambiarString(IdArt);
                     var result = await cliente.GetStringAsync($"Api/Torrinix/ConsTorrinixArticulo?IdDep={IdDep}&IdArt={IdArt}&IdEmp={IdEmp}&IdUbicNueva={Ubicacion}");
                     IEnumerable<TorrinixArticulo> torrinix = JsonConvert.DeserializeObject<IEnumerable<TorrinixArticulo>>(result);
 
@@ -630,6 +635,7 @@ namespace TorraRex.Servicios
         {
             try
             {
+                IniciarCliente();
                 var content = new StringContent(
                     JsonConvert.SerializeObject(item),
                     Encoding.UTF8,
@@ -1264,7 +1270,7 @@ namespace TorraRex.Servicios
             cadena = cadena.Replace("+", "%2B").Replace("{", "%7B").Replace("}", "%7D");
             cadena = cadena.Replace("|", "%7C").Replace("\\", "%5C").Replace("^", "%5E");
             cadena = cadena.Replace("~", "%7E").Replace("[", "%5B").Replace("]", "%5D");
-            cadena = cadena.Replace("‘", "%60").Replace("/", "%2F");
+            cadena = cadena.Replace("`", "%60").Replace("/", "%2F");
 
             cadena = cadena.Replace("?", "%3F").Replace(":", "%3A").Replace("@", "%40");
             cadena = cadena.Replace("&", "%26").Replace("$", "%24");
@@ -1311,7 +1317,7 @@ namespace TorraRex.Servicios
                 {
                     IniciarCliente();
 
-                    var result = await cliente.GetStringAsync($"Api/Seguridad/IngresoAlSistema?Params={conTarj};{usu};{contra};{Psi.IdEmpresa}");
+                    var result = await cliente.GetStringAsync($"Api/Seguridad/IngresoAlSistema?Params={conTarj};{CambiarString(usu)};{CambiarString(contra)};{Psi.IdEmpresa}");
                     IEnumerable<RespGenerica> respuesta = JsonConvert.DeserializeObject<IEnumerable<RespGenerica>>(result);
 
                     if (respuesta.Any() && respuesta.FirstOrDefault().Id == -1)
