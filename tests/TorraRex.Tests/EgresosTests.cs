@@ -104,6 +104,14 @@ public class EgresosTests
             h.Do("tap Menos");
             for (int i = 0; i < 3; i++) Leer(h, "", "ART001");
             Assert.Equal("A-01-02", Texto(h, "IngUbicacion"));
+
+            // Con cantidad digitada (OEM 211), el Enter de la cantidad tampoco graba sin la ubicacion leida
+            h.Do("back");
+            h.Do("select Coleccion 2");
+            h.Do("type IngArticulo ART005");
+            h.Do("type IngLectura 1");
+            h.Do("enter IngLectura");
+            Assert.Equal(("Debe leer la Ubicacion B-01-02", "0"), (h.Alerts.Last(), Texto(h, "RegLectura")));
         }
     }
 

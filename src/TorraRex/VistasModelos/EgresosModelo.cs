@@ -173,6 +173,7 @@ public class EgresosModelo : MvvmHelpers.BaseViewModel
     private async Task LeerLectura()
     {
         if (string.IsNullOrWhiteSpace(Articulo)) Enviar("A");
+        else if (!Lineas.Any() || UsaUbica || Articulo.Trim().ToUpper() != Lineas[Pos].IdArticulo.ToUpper()) await LeerArticulo();
         else await Grabar();
     }
 

@@ -159,7 +159,7 @@ namespace TorraRex.VistasModelos
 
         private async Task IrImprimir()
         {
-            if(IdArticulo != null)
+            if(!string.IsNullOrEmpty(IdArticulo))
             {
                 if (!int.TryParse(Cantidad, out int cant) || cant > 9999 || cant < 0)
                 {

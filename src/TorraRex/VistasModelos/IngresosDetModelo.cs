@@ -321,8 +321,12 @@ namespace TorraRex.VistasModelos
                 var c = await ApiRest.CerrarLpnIngreso(IdDocUnif, LPNAbierta);
                 EnProceso = false;
                 if (c == null) return;
+                UltimaLpn = LPNAbierta;
                 LPNAbierta = "";
                 Preferences.Set("LPNenUsoINGRESO", "");
+                BotonNuevaCerrarLPN = "Nueva LPN";
+                VerAbrirLPN = true;
+                UsaUbica = UbicacionFija == "";
             }
             EnProceso = true;
             var r = await ApiRest.CerrarTarea(IdDocUnif + ";" + Psi.UsuActual);

@@ -194,7 +194,7 @@ namespace TorraRex.VistasModelos
             VerCampo4 = p[2] == "1";
             VerCampo5 = p[3] == "1";
             VerCampo6 = p[4] == "1";
-            VerCampo7 = p[4] == "1";
+            VerCampo7 = p.Length > 5 && p[5] == "1";
 
 
             if (TipoListado == "V")
@@ -296,7 +296,7 @@ namespace TorraRex.VistasModelos
                         else
                         {
                             if (VerCampo3) dat.Campo2 = c.Lectura.ToString();
-                            if (Lpn == "" && VerCampo4) dat.Campo4 = c.Diferencia.ToString();
+                            if (Lpn == "" && VerCampo4) dat.Campo3 = c.Diferencia.ToString();
                         }
 
                         ListaDatos.Insert(a, dat);
