@@ -52,8 +52,9 @@ public partial class App : Application
                         e.Handled = false;
                     }
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    Utilidades.Pta.Mensaje(ex.GetBaseException().Message);
                 }
             };
         });

@@ -34,14 +34,14 @@ public partial class Almacenaje : global::Microsoft.Maui.Controls.ContentPage
 			switch (m.Value.Split(",")[0])
 			{
 				case "U":
-					this.Loaded += (s, e) => IngUbicacion.Focus();
+					IngUbicacion.Focus();
 					break;
 				case "L":
-					this.Loaded += (s, e) => IngLPN.Focus();
+					IngLPN.Focus();
 					break;
 				case "CerrarT":
 					Microsoft.Maui.Storage.Preferences.Set("ActSalirTAREAS", "S");
-					Navigation.PopAsync();
+					if (Navigation.NavigationStack.LastOrDefault() == this) Navigation.PopAsync();
 					break;
 			}
 		});

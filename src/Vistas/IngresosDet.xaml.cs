@@ -28,38 +28,23 @@ public partial class IngresosDet : ContentPage
                     switch (Valores[0])
                     {
                         case "U":
-                            this.Loaded += delegate
-                            {
-                                IngUbicacion.Focus();
-                            };
+                            IngUbicacion.Focus();
                             break;
                         case "A":
-                            this.Loaded += delegate
-                            {
-                                IngArticulo.Focus();
-                            };
+                            IngArticulo.Focus();
                             break;
                         case "C":
-                            this.Loaded += delegate
-                            {
-                                IngLectura.Focus();
-                            };
+                            IngLectura.Focus();
                             break;
                         case "F":
-                            this.Loaded += delegate
-                            {
-                                IngVencim.Focus();
-                            };
+                            IngVencim.Focus();
                             break;
                         case "L":
-                            this.Loaded += delegate
-                            {
-                                IngLote.Focus();
-                            };
+                            IngLote.Focus();
                             break;
                         case "CerrarT":
                             Preferences.Set("ActSalirTAREAS", "S");
-                            this.Navigation.PopAsync();
+                            if (Navigation.NavigationStack.LastOrDefault() == this) this.Navigation.PopAsync();
                             break;
                     }
                 }

@@ -18,13 +18,13 @@ public partial class Login : ContentPage
             switch (m.Value)
             {
                 case "U":
-                    Loaded += delegate { IngUsuario.Focus(); };
+                    IngUsuario.Focus();
                     break;
                 case "C":
-                    Loaded += delegate { IngClave.Focus(); };
+                    IngClave.Focus();
                     break;
                 case "I"://cmdIngreso
-                    Loaded += delegate { cmdIngreso.Focus(); };
+                    cmdIngreso.Focus();
                     break;
             }
         });

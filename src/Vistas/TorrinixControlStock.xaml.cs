@@ -19,14 +19,14 @@ public partial class TorrinixControlStock : ContentPage
 			switch (m.Value)
 			{
 				case "U":
-					this.Loaded += (s, e) => { IngUbicacion.Focus(); };
+					IngUbicacion.Focus();
 					break;
 
 				case "A":
-					this.Loaded += (s, e) => { IngArticulo.Focus(); };
+					IngArticulo.Focus();
 					break;
 				case "S":
-					this.Loaded += (s, e) => { IngStkActual.Focus(); };
+					IngStkActual.Focus();
 					break;
 			}
 		

@@ -34,6 +34,7 @@ public class AlmacenajeTests
         using (e)
         {
             Leer(h, "IngUbicacion", "b-01-02");
+            Assert.True(h.Find<Entry>("IngLPN").IsFocused);
             Leer(h, "IngLPN", "102");
             Assert.Contains("Ult. LPN: LPN00000000102 en B-01-02", h.Do("show"));
             Leer(h, "IngLPN", "LPN00000000103");
@@ -59,6 +60,7 @@ public class AlmacenajeTests
         {
             Assert.Contains("Label Tarea: UCO 501 - Conteo Pasillo A", h.Do("show"));
             Leer(h, "IngUbicacion", "a-01-01");
+            Assert.True(h.Find<Entry>("IngArticulo").IsFocused);
             Leer(h, "IngArticulo", "art001");
             Leer(h, "IngArticulo", "ART001");
             Assert.Contains("Label RegLectura: 2", h.Do("show"));
@@ -79,6 +81,7 @@ public class AlmacenajeTests
         var (e, h) = Abrir("Transferencias", "UTR 601");
         using (e)
         {
+            Assert.True(h.Find<Entry>("IngUbicacion").IsFocused);
             Leer(h, "IngUbicacion", "b-01-01");
             Leer(h, "IngArticulo", "art004");
             Leer(h, "IngLectura", "5");

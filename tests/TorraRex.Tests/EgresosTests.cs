@@ -91,6 +91,7 @@ public class EgresosTests
             h.Do("type IngUbicacion a-01-01");
             h.Do("enter IngUbicacion");
             Assert.False(h.Find<Entry>("IngUbicacion").IsEnabled);
+            Assert.True(h.Find<Entry>("IngArticulo").IsFocused);
             h.Do("type IngArticulo ART002");
             h.Do("enter IngArticulo");
             Assert.Equal("Articulo Incorrecto, debe leer ART001", h.Alerts.Last());

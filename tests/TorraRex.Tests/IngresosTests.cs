@@ -41,6 +41,7 @@ public class IngresosTests
         using (e)
         {
             Ubicar(h, "REC-01");
+            Assert.True(h.Find<Entry>("IngArticulo").IsFocused);
             Leer(h, "ART003", 12);
             Assert.Equal(("ART003", "Aceite Girasol 900ml", "12"), (Texto(h, "RegIdArt"), Texto(h, "RegDesc"), Texto(h, "RegLectura")));
             Leer(h, "ART004", 4);

@@ -18,19 +18,19 @@ public partial class Conteos : ContentPage
             switch (m.Value.Split(',')[0])
             {
                 case "U":
-                    Loaded += (s, e) => IngUbicacion.Focus();
+                    IngUbicacion.Focus();
                     break;
                 case "A":
-                    Loaded += (s, e) => IngArticulo.Focus();
+                    IngArticulo.Focus();
                     break;
                 case "C":
-                    Loaded += (s, e) => IngLectura.Focus();
+                    IngLectura.Focus();
                     break;
                 case "F":
-                    Loaded += (s, e) => IngVencim.Focus();
+                    IngVencim.Focus();
                     break;
                 case "L":
-                    Loaded += (s, e) => IngLote.Focus();
+                    IngLote.Focus();
                     break;
             };
         });

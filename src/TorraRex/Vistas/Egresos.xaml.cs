@@ -20,19 +20,19 @@ public partial class Egresos : ContentPage
                 switch (b[0])
                 {
                     case "U":
-                        Loaded += (s, e) => IngUbicacion.Focus();
+                        IngUbicacion.Focus();
                         break;
 
                     case "A":
-                        Loaded += (s, e) => IngArticulo.Focus();
+                        IngArticulo.Focus();
                         break;
 
                     case "C":
-                        Loaded += (s, e) => IngLectura.Focus();
+                        IngLectura.Focus();
                         break;
                     case "SelecReg":
                         IngArticulo.Text = "";
-                        Loaded += (s, e) => IngArticulo.Focus();
+                        IngArticulo.Focus();
                         break;
 
                     case "LiberarT":

@@ -15,10 +15,7 @@ public partial class Inicio : ContentPage
 		{
 			if ( m.Value == "T" )
 			{
-				Loaded += ( s, e ) =>
-				{
-					IngTarea.Focus( );
-				};
+				IngTarea.Focus( );
 			}
 		} );
 		Loaded += Iniciar;

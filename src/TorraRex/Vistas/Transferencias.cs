@@ -21,8 +21,8 @@ public partial class Transferencias : ContentPage
 
         WeakReferenceMessenger.Default.Register<TransferenciasModelo.TransferenciasMensaje>(this, async (r, m) =>
         {
-            if (m.Value == "Atras") await Navigation.PopAsync();
-            if (m.Value == "CerrarTarea") await Navigation.PopAsync();
+            if (m.Value == "Atras" && Navigation.NavigationStack.LastOrDefault() == this) await Navigation.PopAsync();
+            if (m.Value == "CerrarTarea" && Navigation.NavigationStack.LastOrDefault() == this) await Navigation.PopAsync();
             if (m.Value == "Salir") await Shell.Current.GoToAsync("/Login");
             if (m.Value == "IngLote_Focus")
             {
@@ -77,10 +77,7 @@ public partial class Transferencias : ContentPage
     private void HabilitarUbicacion()
     {
         IngUbicacion.IsEnabled = true;
-        Loaded += (s, e) =>
-        {
-            IngUbicacion.Focus();
-        };
+        IngUbicacion.Focus();
     }
 
 
