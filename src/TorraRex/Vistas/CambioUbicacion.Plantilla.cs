@@ -4,7 +4,7 @@ namespace TorraRex.Vistas;
 
 public partial class CambioUbicacion : ContentPage
 {
-    private sealed partial class bl
+    private sealed partial class PlantillaListaGrabar
     {
         internal object LoadDataTemplate()
         {
