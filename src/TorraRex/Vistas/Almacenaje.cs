@@ -1,25 +1,13 @@
-#pragma warning disable
-
 using CommunityToolkit.Mvvm.Messaging;
 
 namespace TorraRex.Vistas;
 
-/// <summary>
-/// Encuentra el código correspondiente a esta clase con las property Label, Button, Entry definidas en el XAML local
-/// </summary>
-
-public partial class Almacenaje : global::Microsoft.Maui.Controls.ContentPage
+public partial class Almacenaje : ContentPage
 {
-	#region Propiedades publicas
-	#endregion
 	#region Propiedades privadas
 
 	////// property para definir datos
 	private Modelos.ColTarea regIngreso { set; get; }
-	#endregion
-	#region Propiedades Riders
-	
-	
 	#endregion
 	#region Métodos publicos
 	public Almacenaje(Modelos.ColTarea reg)
@@ -27,9 +15,9 @@ public partial class Almacenaje : global::Microsoft.Maui.Controls.ContentPage
 		InitializeComponent();
 		regIngreso = reg;
 	
-		BindingContext = new VistasModelos.AlmacenajeModelo(reg.IdDocUnif,(reg.IdTipoDocumento=="UCA" ? true: false));
+		BindingContext = new VistasModelos.AlmacenajeModelo(reg.IdDocUnif, reg.IdTipoDocumento == "UCA");
 
-		CommunityToolkit.Mvvm.Messaging.IMessengerExtensions.Register<VistasModelos.AlmacenajeModelo.AlmacenajeMensaje>(WeakReferenceMessenger.Default, this, (r, m) =>
+		WeakReferenceMessenger.Default.Register<VistasModelos.AlmacenajeModelo.AlmacenajeMensaje>(this, (r, m) =>
 		{
 			switch (m.Value.Split(",")[0])
 			{
@@ -40,7 +28,7 @@ public partial class Almacenaje : global::Microsoft.Maui.Controls.ContentPage
 					IngLPN.Focus();
 					break;
 				case "CerrarT":
-					Microsoft.Maui.Storage.Preferences.Set("ActSalirTAREAS", "S");
+					Preferences.Set("ActSalirTAREAS", "S");
 					if (Navigation.NavigationStack.LastOrDefault() == this) Navigation.PopAsync();
 					break;
 			}
