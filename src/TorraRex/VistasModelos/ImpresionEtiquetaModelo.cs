@@ -205,7 +205,7 @@ namespace TorraRex.VistasModelos
                     if (ListaDis != null)
                     {
                         if (exisDis)
-                            ListaDisSelectItem = DisAnt.ToString();
+                            ListaDisSelectItem = DisAnt;
                         else
                             ListaDisSelectItem = ListaDis.FirstOrDefault();
                     }
@@ -285,7 +285,7 @@ namespace TorraRex.VistasModelos
 
                     if (resp != null)
                     {
-                        await RealizaImpresionDesdePagina(resp.ToString());
+                        await RealizaImpresionDesdePagina(resp);
                     }
                 }
                 else
@@ -320,7 +320,6 @@ namespace TorraRex.VistasModelos
                 this.ListaBTSelectItem = ListaBT[int.Parse(partes[0]) - 1];
                 BluetoothAddress DireccionBTImpre = ListaBTSelectItem.DeviceAddress;
                 string nDeviceAddress = DireccionBTImpre.ToString();
-                string nDeviceName = ListaBTSelectItem.DeviceName.ToString();
 
                 if (string.IsNullOrEmpty(nDeviceAddress))
                 {
